@@ -214,9 +214,9 @@ namespace SuperTetris {
                     rotated.z = map[i].z;
                     map[i] = rotated;
                 }
-                // Both sides are tested, so a turn that pushes blocks past either wall or into a
-                // locked block is undone from temp.
-                if (Collision(0) || Collision(1))
+                // Both sides and the floor are tested, so a turn that pushes blocks past either
+                // wall, below row 19 or into a locked block is undone from temp.
+                if (Collision(0) || Collision(1) || GoStop())
                 {
                     temp.CopyTo(map, 0);
                     return false;
@@ -245,7 +245,7 @@ namespace SuperTetris {
                     rotated.z = 3 - map[i].x;
                     map[i] = rotated;
                 }
-                if (Collision(0) || Collision(1))
+                if (Collision(0) || Collision(1) || GoStop())
                 {
                     temp.CopyTo(map, 0);
                     return false;
@@ -544,9 +544,10 @@ namespace SuperTetris {
             pFntMain.SetScale(1);
             pFntMain.Draw2D(750, 320, score.ToString(), ref color, 0, false);
             pFntMain.SetScale(0.75f);
-            if ((ActiveObj.rY == 0 || ActiveObj.angle % 360 == 0))
-                pFntMain.Draw2D(720, 200, "Space - for Y-rotation", ref color, 0, false);
+            // Each hint tests what its key's rotation tests: Space turns by RotateZ, Up by RotateX.
             if ((ActiveObj.rZ == 0 || ActiveObj.angle % 360 == 0))
+                pFntMain.Draw2D(720, 200, "Space - for Y-rotation", ref color, 0, false);
+            if ((ActiveObj.rY == 0 || ActiveObj.angle % 360 == 0))
                 pFntMain.Draw2D(720, 240, "Up - for Z-rotation", ref color, 0, false);
         }
 
