@@ -41,14 +41,11 @@ namespace DGLE2 {
         public bool bLeftButton;
     }
 
+    // Only the size is kept: the stand-in always draws in the window it is given.
     public struct TEngWindow {
         public uint uiWidth, uiHeight;
-        public bool bFullScreen, bVSync;
-        public uint uiSamplesCount;
-        public E_ENG_WINDOW_FLAGS uiFlags;
         public TEngWindow(uint width, uint height, bool fullScreen, bool vSync, uint samplesCount, E_ENG_WINDOW_FLAGS flags) {
-            uiWidth = width; uiHeight = height; bFullScreen = fullScreen; bVSync = vSync;
-            uiSamplesCount = samplesCount; uiFlags = flags;
+            uiWidth = width; uiHeight = height;
         }
     }
 
