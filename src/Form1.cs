@@ -339,7 +339,8 @@ namespace SuperTetris {
             // delete specified line from the field
             public void DeleteLine(int line)
             {
-                // The cleared row is emptied first, then each row above it is copied down one.
+                // The cleared row is emptied first, then each row above it is copied down one and
+                // the top row is emptied.
                 for (int i = 0; i < 10; i++)
                     field[i, line] = 0;
 
@@ -352,10 +353,10 @@ namespace SuperTetris {
 
                 // Rows are walked from the cleared line upward, so a block moved from row i to i+1
                 // is not visited again in this call and moves only once.
-                for (int i = line; i >= 1; i--)
+                for (int i = line; i >= 0; i--)
                 {
                     for (int j = 0; j < 10; j++)
-                        field[j, i] = field[j, i - 1];
+                        field[j, i] = i > 0 ? field[j, i - 1] : 0;
 
                     for (int k = 0; k < StaticObj.Count(); k++)
                         for (int l = 0; l < StaticObj[k].map.Count(); l++)
@@ -483,7 +484,7 @@ namespace SuperTetris {
         private static void ProcessGame()
         {
             if (!ActiveObj.alive)                                   // generate new form
-                ActiveObj = new TObject(rand.Next(6));
+                ActiveObj = new TObject(rand.Next(7));
 
             bool bE = false;
             // Held keys act at most once every five frames.

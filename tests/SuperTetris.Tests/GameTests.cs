@@ -132,6 +132,13 @@ namespace SuperTetris.Tests {
             Assert.True(Of<bool>(Piece, "alive"));
             Assert.Equal(-5, Cell(Piece).Y);
             Assert.InRange(Cell(Piece).X, 0, 5);
+
+            // Any of the seven pieces may come next.
+            Assert.Equal(7, Enumerable.Range(0, 200).Select(i => {
+                Set("ActiveObj", Activator.CreateInstance(Field("ActiveObj").FieldType));
+                core.Frame();
+                return Of<int>(Piece, "_type");
+            }).Distinct().Count());
         }
 
         [Fact]
@@ -216,12 +223,15 @@ namespace SuperTetris.Tests {
             for (int column = 0; column < 10; column++)
                 if (column < 4 || column > 5) Well[column, 18] = Well[column, 19] = 7;
             Well[0, 17] = 3;
+            Locked.Add(NewPiece(1, 7, 0));           // T upright in column 9, rows 0 to 3
             Set("ActiveObj", NewPiece(0, 3, 15));
             string sounds = Sounds(() => FramesUntil(() => (int)Get("score") != 0));
             Assert.Contains("delete.wav", sounds);
             Assert.Equal(200, (int)Get("score"));
             Assert.Equal(3, Well[0, 19]);
             Assert.Equal(1, Enumerable.Range(17, 3).Sum(row => Enumerable.Range(0, 10).Count(column => Well[column, row] != 0)));
+            Assert.Equal(new[] { 0, 0, 2, 2, 2, 2 }, Enumerable.Range(0, 6).Select(row => Well[9, row]));
+            Assert.Equal(new[] { 2f, 3f, 4f, 5f }, Map(Locked[0]).Select(block => block.y).Distinct().OrderBy(y => y));
         }
 
         [Fact]
