@@ -527,7 +527,6 @@ namespace SuperTetris {
         // render game procedure
         private static void RenderGame() {
             TColor4 color = TColor4.White;
-            color = TColor4.White;
             pRender2D.SetColorMix(ref color);
             pRender2D.SetBlendMode(E_EFFECT2D_BLENDING_FLAGS.EBF_ADD);
 
@@ -546,9 +545,9 @@ namespace SuperTetris {
             pFntMain.Draw2D(750, 320, score.ToString(), ref color, 0, false);
             pFntMain.SetScale(0.75f);
             // Each hint tests what its key's rotation tests: Space turns by RotateZ, Up by RotateX.
-            if ((ActiveObj.rZ == 0 || ActiveObj.angle % 360 == 0))
+            if (ActiveObj.rZ == 0 || ActiveObj.angle % 360 == 0)
                 pFntMain.Draw2D(720, 200, "Space - for Y-rotation", ref color, 0, false);
-            if ((ActiveObj.rY == 0 || ActiveObj.angle % 360 == 0))
+            if (ActiveObj.rY == 0 || ActiveObj.angle % 360 == 0)
                 pFntMain.Draw2D(720, 240, "Up - for Z-rotation", ref color, 0, false);
         }
 
