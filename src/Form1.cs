@@ -69,9 +69,9 @@ namespace SuperTetris {
                 TPoint3 rotation = new TPoint3(0, rY, rZ);
 
                 // The 60 px offset is the centre of the 120 px box spanned by map offsets 0 to 3.
-                TPoint2 xy1 = new TPoint2(coordf.X + OBJ_SIZE * 2, coordf.Y + OBJ_SIZE * 2);
+                TPoint2 centre = new TPoint2(coordf.X + OBJ_SIZE * 2, coordf.Y + OBJ_SIZE * 2);
 
-                pRender2D.DrawMesh(meshes[_type], textures[_type], ref xy1, ref dim, ref rotation, angle, false, 90, 0);
+                pRender2D.DrawMesh(meshes[_type], textures[_type], ref centre, ref dim, ref rotation, angle, false, 90, 0);
             }
 
             // actions for static objects
@@ -486,21 +486,21 @@ namespace SuperTetris {
             if (!ActiveObj.alive)                                   // generate new form
                 ActiveObj = new TObject(rand.Next(7));
 
-            bool bE = false;
+            bool bPressed = false;
             // Held keys act at most once every five frames.
             if (uiCounter % 5 == 0)                                 // stop key autorepeat 
             {
-                pInput.GetKey(E_KEYBOARD_KEY_CODES.KEY_LEFT, ref bE);
-                if (bE)
+                pInput.GetKey(E_KEYBOARD_KEY_CODES.KEY_LEFT, ref bPressed);
+                if (bPressed)
                     ActiveObj.GoLeft();
-                pInput.GetKey(E_KEYBOARD_KEY_CODES.KEY_RIGHT, ref bE);
-                if (bE)
+                pInput.GetKey(E_KEYBOARD_KEY_CODES.KEY_RIGHT, ref bPressed);
+                if (bPressed)
                     ActiveObj.GoRight();
-                pInput.GetKey(E_KEYBOARD_KEY_CODES.KEY_UP, ref bE);
-                if (bE)
+                pInput.GetKey(E_KEYBOARD_KEY_CODES.KEY_UP, ref bPressed);
+                if (bPressed)
                     if (!ActiveObj.rotX) ActiveObj.RotateX();
-                pInput.GetKey(E_KEYBOARD_KEY_CODES.KEY_SPACE, ref bE);
-                if (bE)
+                pInput.GetKey(E_KEYBOARD_KEY_CODES.KEY_SPACE, ref bPressed);
+                if (bPressed)
                     if (!ActiveObj.rotZ) ActiveObj.RotateZ();
                 // GoDown waits until DoStep has slid the previous row, 30 px at 1 px per step, so
                 // that slide sets the fall pace.
@@ -508,9 +508,9 @@ namespace SuperTetris {
             }
             ActiveObj.DoStep();
 
-            pInput.GetKey(E_KEYBOARD_KEY_CODES.KEY_DOWN, ref bE);    // fast fall
+            pInput.GetKey(E_KEYBOARD_KEY_CODES.KEY_DOWN, ref bPressed);    // fast fall
             // Fast fall only speeds the pixel slide; the grid row still advances through GoDown.
-            if (bE)
+            if (bPressed)
                 ActiveObj.coordf.Y += 5;
 
             for (int i = 0; i < StaticObj.Count; i++)               // handle objects
@@ -647,9 +647,9 @@ namespace SuperTetris {
                 ProcessGame();
             else
                 ProcessTitle();
-            bool bE = false;
-            pInput.GetKey(E_KEYBOARD_KEY_CODES.KEY_ESCAPE, ref bE);     // ESC - end game
-            if (bE) pEngineCore.QuitEngine();
+            bool bPressed = false;
+            pInput.GetKey(E_KEYBOARD_KEY_CODES.KEY_ESCAPE, ref bPressed);     // ESC - end game
+            if (bPressed) pEngineCore.QuitEngine();
             // Drives the every-fifth-frame input gate in ProcessGame.
             uiCounter++;                                                // framerate counter
         }
