@@ -311,7 +311,7 @@ namespace SuperTetris {
         {
             public int[,] field;
 
-            // draw the fild (only pre-deleted blocks)
+            // draw the field (only pre-deleted blocks)
             public void Draw()
             {
                 // field is indexed [column, row]: j runs over 10 columns, i over 20 rows.
